@@ -614,7 +614,7 @@ namespace DALVOTIA.ZALVERO.Class
             }
             else if (IncludeDot == false && IncludeMinus == true)
             {
-                if (Char.CompareTo("0") == (int)CharacterCompareResult.Less || Char.CompareTo("9") == (int)CharacterCompareResult.Great || Char.CompareTo("-") == (int)CharacterCompareResult.Equal)
+                if ((Char.CompareTo("0") == (int)CharacterCompareResult.Less || Char.CompareTo("9") == (int)CharacterCompareResult.Great) && Char.CompareTo("-") != (int)CharacterCompareResult.Equal)
                 {
                     return false;
                 }
@@ -625,7 +625,7 @@ namespace DALVOTIA.ZALVERO.Class
             }
             else if (IncludeDot == true && IncludeMinus == false)
             {
-                if (Char.CompareTo("0") == (int)CharacterCompareResult.Less || Char.CompareTo("9") == (int)CharacterCompareResult.Great || Char.CompareTo(".") == (int)CharacterCompareResult.Equal)
+                if ((Char.CompareTo("0") == (int)CharacterCompareResult.Less || Char.CompareTo("9") == (int)CharacterCompareResult.Great) && Char.CompareTo(".") != (int)CharacterCompareResult.Equal)
                 {
                     return false;
                 }
@@ -636,7 +636,7 @@ namespace DALVOTIA.ZALVERO.Class
             }
             else
             {
-                if (Char.CompareTo("0") == (int)CharacterCompareResult.Less || Char.CompareTo("9") == (int)CharacterCompareResult.Great || Char.CompareTo(".") == (int)CharacterCompareResult.Equal || Char.CompareTo("-") == (int)CharacterCompareResult.Equal)
+                if ((Char.CompareTo("0") == (int)CharacterCompareResult.Less || Char.CompareTo("9") == (int)CharacterCompareResult.Great) && Char.CompareTo(".") != (int)CharacterCompareResult.Equal && Char.CompareTo("-") != (int)CharacterCompareResult.Equal)
                 {
                     return false;
                 }

@@ -1,8 +1,7 @@
 using ImageMagick;
 using DALVOTIA.ZALVERO.BorderEraser.Screen;
 using DALVOTIA.ZALVERO.Class;
-using DALVOTIA.ZALVERO.Class.Cnf;
-using DALVOTIA.WPFLib.cs;
+using static DALVOTIA.ZALVERO.Class.Cnf;
 using System.IO;
 using System.Windows;
 using MessageBox = System.Windows.MessageBox;
@@ -116,9 +115,8 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Class
         }
 
         /// <summary>
-        /// Clamps to the slider range; for example 98 + 5 with a maximum of 100 gives 100. The
-        /// caller tag is set before Value is assigned, because assigning raises the slider's
-        /// ValueChanged.
+        /// Clamps to the slider range; for example 98 + 5 with a maximum of 100 gives 100.
+        /// Assigning Value raises the slider's ValueChanged, which trims with the new value.
         /// </summary>
         public void SliderMove(double DeltaPercent)
         {
@@ -126,7 +124,6 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Class
             NewValue += DeltaPercent;
             if (NewValue < WBE.Slider.Minimum) NewValue = WBE.Slider.Minimum;
             if (NewValue > WBE.Slider.Maximum) NewValue = WBE.Slider.Maximum;
-            this.WBE.Slider_ValueChanged_Caller = "SliderMove";
             this.WBE.Slider.Value = NewValue;
         }
         private void InitValueSet()
@@ -177,8 +174,8 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Class
         {
             // A positive delta means the trim removed pixels; for example, a width of 1200 trimmed
             // to 1150 gives 50. Only then are the save buttons enabled.
-            int H_DeltaPix = OrgImage.Width - CutImage.Width;
-            int V_DeltaPix = OrgImage.Height - CutImage.Height;
+            int H_DeltaPix = (int)OrgImage.Width - (int)CutImage.Width;
+            int V_DeltaPix = (int)OrgImage.Height - (int)CutImage.Height;
 
             if (H_DeltaPix > 0 || V_DeltaPix > 0)
             {
@@ -214,7 +211,7 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Class
 
         /// <summary>
         /// Shows a 30×30 crop of each corner of CutImage so the user can check whether border
-        /// remains. RePage drops the page offset that Trim leaves behind, so the crop coordinates
+        /// remains. ResetPage drops the page offset that Trim leaves behind, so the crop coordinates
         /// are relative to the visible image.
         /// </summary>
         private void CornerImageDisplay()
@@ -223,29 +220,29 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Class
 
             using (IMagickImage<byte> IMG = CutImage.Clone())
             {
-                IMG.RePage();
-                IMG.Crop(new MagickGeometry(0, 0, CornerCutSize, CornerCutSize));
+                IMG.ResetPage();
+                IMG.Crop(new MagickGeometry(0, 0, (uint)CornerCutSize, (uint)CornerCutSize));
                 WBE.ImgLetfTop.Source = Utl.Bitmap2ImageSource(IMG.ToBitmap());
             }
 
             using (IMagickImage<byte> IMG = CutImage.Clone())
             {
-                IMG.RePage();
-                IMG.Crop(new MagickGeometry(0, IMG.Height - CornerCutSize, CornerCutSize, CornerCutSize));
+                IMG.ResetPage();
+                IMG.Crop(new MagickGeometry(0, (int)IMG.Height - CornerCutSize, (uint)CornerCutSize, (uint)CornerCutSize));
                 WBE.ImgLetfBottom.Source = Utl.Bitmap2ImageSource(IMG.ToBitmap());
             }
 
             using (IMagickImage<byte> IMG = CutImage.Clone())
             {
-                IMG.RePage();
-                IMG.Crop(new MagickGeometry(IMG.Width - CornerCutSize, 0, CornerCutSize, CornerCutSize));
+                IMG.ResetPage();
+                IMG.Crop(new MagickGeometry((int)IMG.Width - CornerCutSize, 0, (uint)CornerCutSize, (uint)CornerCutSize));
                 WBE.ImgRightTop.Source = Utl.Bitmap2ImageSource(IMG.ToBitmap());
             }
 
             using (IMagickImage<byte> IMG = CutImage.Clone())
             {
-                IMG.RePage();
-                IMG.Crop(new MagickGeometry(IMG.Width - CornerCutSize, IMG.Height - CornerCutSize, CornerCutSize, CornerCutSize));
+                IMG.ResetPage();
+                IMG.Crop(new MagickGeometry((int)IMG.Width - CornerCutSize, (int)IMG.Height - CornerCutSize, (uint)CornerCutSize, (uint)CornerCutSize));
                 WBE.ImgRightBottom.Source = Utl.Bitmap2ImageSource(IMG.ToBitmap());
             }
         }
@@ -303,12 +300,12 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Class
             this.WBE.InputEnableFlag = false;
             (bool, string, string, string) Temp = TempFileSave();
             if (!Temp.Item1) return;
-            // RePage after the rotation resets the page geometry, so later crops and corner
+            // ResetPage after the rotation resets the page geometry, so later crops and corner
             // positions start at 0,0.
             OrgImage.Rotate(Angle);
-            OrgImage.RePage();
+            OrgImage.ResetPage();
             CutImage.Rotate(Angle);
-            CutImage.RePage();
+            CutImage.ResetPage();
             // Keeps the rotated CutImage instead of reloading the unrotated file. The flag is
             // cleared right after.
             this.CutImageKeepFlag = true;
@@ -341,8 +338,8 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Class
                 OrgImage.Flop();
                 CutImage.Flop();
             }
-            OrgImage.RePage();
-            CutImage.RePage();
+            OrgImage.ResetPage();
+            CutImage.ResetPage();
             this.CutImageKeepFlag = true;
             Slider_ValueChanged(this.WBE.Slider.Value);
             CutImageKeepFlag = false;
@@ -367,23 +364,23 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Class
             // width 490, and All gives 480×280 at (10,10). CutSize must stay below the width or
             // height (below half of it for All) to leave a region.
             IMagickImage<byte> ToBe = CutImage.Clone();
-            ToBe.RePage();
+            ToBe.ResetPage();
             switch (Eadg)
             {
                 case CuttingEadg.Left:
-                    ToBe.Crop(new MagickGeometry(CutSize, 0, CutImage.Width - CutSize, CutImage.Height));
+                    ToBe.Crop(new MagickGeometry(CutSize, 0, (uint)(CutImage.Width - CutSize), CutImage.Height));
                     break;
                 case CuttingEadg.Top:
-                    ToBe.Crop(new MagickGeometry(0, CutSize, CutImage.Width, CutImage.Height - CutSize));
+                    ToBe.Crop(new MagickGeometry(0, CutSize, CutImage.Width, (uint)(CutImage.Height - CutSize)));
                     break;
                 case CuttingEadg.Right:
-                    ToBe.Crop(new MagickGeometry(0, 0, CutImage.Width - CutSize, CutImage.Height));
+                    ToBe.Crop(new MagickGeometry(0, 0, (uint)(CutImage.Width - CutSize), CutImage.Height));
                     break;
                 case CuttingEadg.Bottom:
-                    ToBe.Crop(new MagickGeometry(0, 0, CutImage.Width, CutImage.Height - CutSize));
+                    ToBe.Crop(new MagickGeometry(0, 0, CutImage.Width, (uint)(CutImage.Height - CutSize)));
                     break;
                 case CuttingEadg.All:
-                    ToBe.Crop(new MagickGeometry(CutSize, CutSize, CutImage.Width - (2 * CutSize), CutImage.Height - (2 * CutSize)));
+                    ToBe.Crop(new MagickGeometry(CutSize, CutSize, (uint)(CutImage.Width - (2 * CutSize)), (uint)(CutImage.Height - (2 * CutSize))));
                     break;
             }
             CutImage = (MagickImage)ToBe;

@@ -214,7 +214,7 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Class
 
             FullPath = Utl.PathFormat(FilePath) + FileName + Ext;
 
-            Img.Quality = Quarity;
+            Img.Quality = (uint)Quarity;
 
             try
             {

@@ -505,7 +505,7 @@ public partial class WndBorderEraser : Window, IDisposable
             case "Ctrl+Shift+O":
                 MenuFolderOpen_Click(this, null);
                 break;
-            case "Ctrl+F4":
+            case "Ctrl+F04":
                 MenuFileClose_Click(this, null);
                 break;
             case "Ctrl+S":
@@ -856,11 +856,19 @@ public partial class WndBorderEraser : Window, IDisposable
 
     private void MenuSliderMin_Click(object sender, RoutedEventArgs e)
     {
+        if (MenuEdit.IsEnabled == false || MenuSliderMin.IsEnabled == false)
+        {
+            return;
+        }
         Slider.Value = Slider.Minimum;
     }
 
     private void MenuSliderMax_Click(object sender, RoutedEventArgs e)
     {
+        if (MenuEdit.IsEnabled == false || MenuSliderMax.IsEnabled == false)
+        {
+            return;
+        }
         Slider.Value = Slider.Maximum;
     }
 
@@ -1114,6 +1122,8 @@ public partial class WndBorderEraser : Window, IDisposable
 
     private void MenuShortCut_Click(object sender, RoutedEventArgs e)
     {
+        // A closed window cannot be shown again, so a new one replaces any window not on screen.
+        if (ShortCut.IsVisible == false) ShortCut = new();
         ShortCut.Show();
     }
 

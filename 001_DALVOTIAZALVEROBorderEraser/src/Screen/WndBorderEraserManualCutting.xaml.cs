@@ -1,6 +1,6 @@
 using ImageMagick;
 using DALVOTIA.ZALVERO.Class;
-using DALVOTIA.ZALVERO.Class.Cnf;
+using static DALVOTIA.ZALVERO.Class.Cnf;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -346,11 +346,11 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Screen
             LblMessage.Background = Brushes.Transparent;
             // 切り取って設定
             MagickImage miNew = (MagickImage)Img.Clone();
-            miNew.RePage();
+            miNew.ResetPage();
             double X = Math.Min(StartX, EndX);
             double Y = Math.Min(StartY, EndY);
             miNew.Crop(new MagickGeometry
-                (checked((int)(X / ZoomRatio)), checked((int)(Y / ZoomRatio)), checked((int)W), checked((int)H)));
+                (checked((int)(X / ZoomRatio)), checked((int)(Y / ZoomRatio)), checked((uint)W), checked((uint)H)));
             Img = miNew;
             Result = true;
             Close();

@@ -1,5 +1,5 @@
 using DALVOTIA.ZALVERO.Class;
-using DALVOTIA.ZALVERO.Class.Cnf;
+using static DALVOTIA.ZALVERO.Class.Cnf;
 using System.Diagnostics;
 using System.Text;
 using System.Web;
