@@ -3,7 +3,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Media;
 using System.Threading;
-using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -92,6 +91,7 @@ namespace DALVOTIA.ZALVERO.Class
         /// <summary>
         /// 押されたキーの名前。"Ctrl+"・"Shift+"・"Ctrl+Shift+" の後に、英字、Left/Up/Right/Down、
         /// PageUp、PageDown、Home、End、Enter、Escape、F01～F24、テンキーは P0～P9。修飾キー単独は ""。
+        /// Alt 付きは "Alt+" が入るので、Alt なしのキーとは別の名前になる。
         /// </summary>
         public static string KeyHander(object sender, KeyEventArgs e)
         {
