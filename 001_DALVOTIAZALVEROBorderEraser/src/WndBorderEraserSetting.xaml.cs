@@ -98,9 +98,9 @@ namespace DALVOTIA.ZALVERO.BorderEraser
             lblFuzzPercent.Content = ((int)e.NewValue).ToString() + "%";
             _Fuzz = (int)e.NewValue;
 
-            // Each handler overwrites Update using only its own setting. Update and the Save
-            // button therefore reflect the last-changed setting, not all of them together.
-            if (e.NewValue == Cnf.BEConfig.Fuzz)
+            // Every handler compares all the settings, so Update and the Save button stay on
+            // while any of them differs from Cnf.BEConfig.
+            if (IsSameAsConfig())
             {
                 Update = false;
             }
@@ -118,7 +118,7 @@ namespace DALVOTIA.ZALVERO.BorderEraser
             _NotCreateFileFlag = !_NotCreateFileFlag;
             NotCreateDestFile(_NotCreateFileFlag);
 
-            if (_NotCreateFileFlag == Cnf.BEConfig.NotCreateFileFlag)
+            if (IsSameAsConfig())
             {
                 Update = false;
             }
@@ -135,7 +135,7 @@ namespace DALVOTIA.ZALVERO.BorderEraser
             _DeleteSourceFileFlag = !_DeleteSourceFileFlag;
             SourceFileDelete(_DeleteSourceFileFlag);
 
-            if (_DeleteSourceFileFlag == Cnf.BEConfig.DeleteSourceFileFlag)
+            if (IsSameAsConfig())
             {
                 Update = false;
             }
@@ -189,28 +189,30 @@ namespace DALVOTIA.ZALVERO.BorderEraser
                 return;
             }
 
-            // If either box is empty or out of int range, the previous sizes, total and Save state
-            // stay as they were.
-            if (int.TryParse(txtSide1.Text, out int Result) & int.TryParse(txtSide2.Text, out int Result2))
+            // If either box is empty, or a size or the total is out of int range, the previous
+            // sizes, total and Save state stay as they were.
+            if (int.TryParse(txtSide1.Text, out int Result) & int.TryParse(txtSide2.Text, out int Result2)
+                && (long)Result * Result2 <= int.MaxValue)
             {
 
                 _Side1Pixel = Result;
                 _Side2Pixel = Result2;
-                // Example: 640 × 480 = 307,200. Unless overflow checking is enabled, a product
-                // above int.MaxValue (2,147,483,647) wraps.
+                // Example: 640 × 480 = 307,200.
                 _TotalPixels = Result * Result2;
 
                 // The separator follows the current culture, for example 307200 → "307,200".
                 lblTotalPixel.Content = _TotalPixels.ToString("#,0");  // 桁区切り表示
 
-                // Only the total is compared, so swapping the sides (480 × 640) leaves Save
+                // Only the total is compared, so swapping the sides (480 × 640) alone leaves Save
                 // disabled.
-                if (_TotalPixels != Cnf.BEConfig.TotalPixels)
+                if (!IsSameAsConfig())
                 {
+                    Update = true;
                     BtnSave.IsEnabled = true;
                 }
                 else
                 {
+                    Update = false;
                     BtnSave.IsEnabled = false;
                 }
             }
@@ -219,6 +221,15 @@ namespace DALVOTIA.ZALVERO.BorderEraser
 
         private void BtnSave_Click(object sender, RoutedEventArgs e)
         {
+
+            // 空欄や大きすぎる値のままでは保存しない
+            if (!int.TryParse(txtSide1.Text, out int Side1) | !int.TryParse(txtSide2.Text, out int Side2)
+                || (long)Side1 * Side2 > int.MaxValue)
+            {
+                MessageDisplay("最大ピクセルを正しく入力してください。", true);
+                Utl.Beep();
+                return;
+            }
 
             // 保存
             Cnf.BEConfig.Fuzz = _Fuzz;
@@ -320,6 +331,17 @@ namespace DALVOTIA.ZALVERO.BorderEraser
         [System.Text.RegularExpressions.GeneratedRegex("[0-9]")]
         private static partial System.Text.RegularExpressions.Regex _Regex();
 
+
+        /// <summary>
+        /// 画面の設定値が全て保存済みの値と同じか（縦横は積で比べる）
+        /// </summary>
+        private bool IsSameAsConfig()
+        {
+            return _Fuzz == Cnf.BEConfig.Fuzz
+                && _NotCreateFileFlag == Cnf.BEConfig.NotCreateFileFlag
+                && _DeleteSourceFileFlag == Cnf.BEConfig.DeleteSourceFileFlag
+                && _TotalPixels == Cnf.BEConfig.TotalPixels;
+        }
 
         /// <summary>
         /// 保存ボタンのEnable

@@ -1,3 +1,5 @@
+using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -69,6 +71,48 @@ namespace BorderEraser.Tests
             Assert.True(Serial < 0);
             Assert.Equal(4, NotifyNo);
             Assert.Equal("", Url);
+        }
+
+        /// <summary>
+        /// 画面のスレッドの代わり：届いた続きを、このスレッドで順に動かす
+        /// </summary>
+        private sealed class OneThreadContext : SynchronizationContext
+        {
+            public readonly BlockingCollection<(SendOrPostCallback, object?)> Work = new();
+            public override void Post(SendOrPostCallback d, object? state) => Work.Add((d, state));
+        }
+
+        [Fact]
+        public void CommunicationStart_WaitsToRetryWithoutBlockingTheCallersThread()
+        {
+            // 誰も待ち受けていないポート：シリアル番号もお知らせも問い合わせに失敗する
+            Environment.SetEnvironmentVariable("BORDERERASER_SERVER_URL", $"http://127.0.0.1:{FreePort()}");
+            var Ctx = new OneThreadContext();
+            SynchronizationContext? Old = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(Ctx);
+            try
+            {
+                var Step = Stopwatch.StartNew();
+                Task<(int, int, string)> Serial = new ClsCommunication().CommunicationStart(-1, 0, 3);
+                Task<(int, int, string)> Notify = new ClsCommunication().CommunicationStart(1, 0, 3);
+                Assert.True(Step.ElapsedMilliseconds < 1000);
+
+                // 失敗の後の 60 秒待ちの間も、このスレッドはすぐ次の仕事に戻れる
+                var Watch = Stopwatch.StartNew();
+                while (Watch.ElapsedMilliseconds < 3000)
+                {
+                    if (!Ctx.Work.TryTake(out var W, 100)) continue;
+                    Step.Restart();
+                    W.Item1(W.Item2);
+                    Assert.True(Step.ElapsedMilliseconds < 1000);
+                }
+                Assert.False(Serial.IsCompleted);
+                Assert.False(Notify.IsCompleted);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(Old);
+            }
         }
     }
 }

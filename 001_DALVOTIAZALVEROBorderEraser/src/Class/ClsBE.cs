@@ -256,12 +256,14 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Class
             try
             {
                 this.WBE.InputEnableFlag = false;
-                // Without the keep flag, the image is reloaded from disk so every fuzz value trims
-                // the original instead of compounding earlier trims. Edits set the flag so their
-                // modified CutImage is trimmed as is.
+                // Without the keep flag, CutImage is copied again from OrgImage, which holds the
+                // loaded image with its rotations and mirrorings, so every fuzz value trims that
+                // instead of compounding earlier trims. Edits set the flag so their modified
+                // CutImage is trimmed as is.
                 if (this.CutImageKeepFlag == false)
                 {
-                    CutImage = new MagickImage(this.ImageFullPath);
+                    CutImage.Dispose();
+                    CutImage = (MagickImage)OrgImage.Clone();
                 }
 
                 //余白を削除
@@ -383,6 +385,7 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Class
                     ToBe.Crop(new MagickGeometry(CutSize, CutSize, (uint)(CutImage.Width - (2 * CutSize)), (uint)(CutImage.Height - (2 * CutSize))));
                     break;
             }
+            CutImage.Dispose();
             CutImage = (MagickImage)ToBe;
             this.CutImageKeepFlag = true;
             Slider_ValueChanged(this.WBE.Slider.Value);
@@ -492,9 +495,11 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Class
         private void Undo(UndoRec Rec)
         {
             this.WBE.InputEnableFlag = false;
+            OrgImage.Dispose();
             OrgImage = new MagickImage(Rec.FileFullPath);
             // The Cut file shares the counter with its Org file.
             string CutImagePath = Rec.FileFullPath.Replace("Org", "Cut");
+            CutImage.Dispose();
             CutImage = new MagickImage(CutImagePath);
             this.CutImageKeepFlag = true;
             Slider_ValueChanged(this.WBE.Slider.Value);
@@ -566,6 +571,11 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Class
         {
             if (!this.disposedValue)
             {
+                if (disposing)
+                {
+                    OrgImage?.Dispose();
+                    CutImage?.Dispose();
+                }
                 this.disposedValue = true;
             }
         }

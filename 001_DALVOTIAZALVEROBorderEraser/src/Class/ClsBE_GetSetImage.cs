@@ -114,8 +114,9 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Class
         public ClsDataStore.PreLoadRecord GetPreLoadData(CancellationToken CToken)
         {
             ClsDataStore.PreLoadRecord Result = new ClsDataStore.PreLoadRecord();
-            // Both conditions must hold. Otherwise an empty record is returned.
-            while (this.DS.PreLoadQueue.Count > 0 && this.DS.PreLoadQueue.IsAddingCompleted == false)
+            // Waits while records remain or the loader may still add more. An empty record is
+            // returned only when the queue is completed and empty, or on cancellation.
+            while (this.DS.PreLoadQueue.Count > 0 || this.DS.PreLoadQueue.IsAddingCompleted == false)
             {
                 try
                 {
@@ -222,8 +223,15 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Class
                 if (!Directory.Exists(FilePath)) Directory.CreateDirectory(FilePath);
                 if (!SaveAs)
                 {
-                    // With SaveAs, the dialog's overwrite prompt handles existing files.
-                    if (File.Exists(FullPath)) File.Delete(FullPath);
+                    // With SaveAs, the dialog's overwrite prompt handles existing files. An
+                    // existing file is replaced only after the new image is written in full.
+                    if (File.Exists(FullPath))
+                    {
+                        Img.Write(FullPath + ".tmp", Img.Format);
+                        File.Delete(FullPath);
+                        File.Move(FullPath + ".tmp", FullPath);
+                        return true;
+                    }
                 }
 
                 Img.Write(FullPath);
@@ -242,6 +250,17 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Class
         {
             if (!this.disposedValue)
             {
+                if (disposing)
+                {
+                    // Stops the pre-read, then frees the decoded images still waiting.
+                    this.CancellationSource.Cancel();
+                    this.CancellationSource.Dispose();
+                    while (this.DS.PreLoadQueue.TryTake(out ClsDataStore.PreLoadRecord Rec))
+                    {
+                        Rec.OrgImage?.Dispose();
+                        Rec.CutImage?.Dispose();
+                    }
+                }
                 this.disposedValue = true;
             }
         }

@@ -609,34 +609,34 @@ public partial class WndBorderEraser : Window, IDisposable
                 break;
             // P0 stands for 10 and P1 to P9 for 1 to 9, the same widths as the "全辺削除" submenu.
             case "P0":
-                CBE.CutEadg(CuttingEadg.All, 10);
+                MenuDelAll_Click(MenuDelAll10, null);
                 break;
             case "P1":
-                CBE.CutEadg(CuttingEadg.All, 1);
+                MenuDelAll_Click(MenuDelAll01, null);
                 break;
             case "P2":
-                CBE.CutEadg(CuttingEadg.All, 2);
+                MenuDelAll_Click(MenuDelAll02, null);
                 break;
             case "P3":
-                CBE.CutEadg(CuttingEadg.All, 3);
+                MenuDelAll_Click(MenuDelAll03, null);
                 break;
             case "P4":
-                CBE.CutEadg(CuttingEadg.All, 4);
+                MenuDelAll_Click(MenuDelAll04, null);
                 break;
             case "P5":
-                CBE.CutEadg(CuttingEadg.All, 5);
+                MenuDelAll_Click(MenuDelAll05, null);
                 break;
             case "P6":
-                CBE.CutEadg(CuttingEadg.All, 6);
+                MenuDelAll_Click(MenuDelAll06, null);
                 break;
             case "P7":
-                CBE.CutEadg(CuttingEadg.All, 7);
+                MenuDelAll_Click(MenuDelAll07, null);
                 break;
             case "P8":
-                CBE.CutEadg(CuttingEadg.All, 8);
+                MenuDelAll_Click(MenuDelAll08, null);
                 break;
             case "P9":
-                CBE.CutEadg(CuttingEadg.All, 9);
+                MenuDelAll_Click(MenuDelAll09, null);
                 break;
             case "Shift+F12":
                 MenuDonation_Click(this, null);
@@ -760,6 +760,7 @@ public partial class WndBorderEraser : Window, IDisposable
         {
             Message("ファイルの保存に失敗しました。");
             ZALVERO.Class.Utl.Beep();
+            return;
         }
         else
         {
@@ -768,7 +769,7 @@ public partial class WndBorderEraser : Window, IDisposable
             Cnf.BEConfig.DispoCount += 1;
         }
 
-        // The next file is opened whether or not the save succeeded.
+        // The next file is opened only after the save succeeded; on failure the image stays.
         if (CBE.WaitCount == 0)
         {
             AfterDisposal();
@@ -996,6 +997,11 @@ public partial class WndBorderEraser : Window, IDisposable
 
     private void ManuCuttingArea_Click(object sender, RoutedEventArgs e)
     {
+        if (MenuEdit.IsEnabled == false || MemnCutting.IsEnabled == false)
+        {
+            return;
+        }
+
         using (var dlg =
                new WndBorderEraserManualCutting(this)
                {
@@ -1017,6 +1023,7 @@ public partial class WndBorderEraser : Window, IDisposable
 
             if (dlg.Result == true)
             {
+                CBE.CutImage.Dispose();
                 CBE.CutImage = dlg.Img;
                 CBE.CutImageKeepFlag = true;
                 CBE.Slider_ValueChanged(Slider.Value);

@@ -43,8 +43,8 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Screen
         private double EndX, EndY;
         private bool isWriting = false;
         /// <summary>
-        /// The sentinel (-10000, -10000) marks that no drag has started. BtnReSet_Click restores
-        /// it.
+        /// The sentinel (-10000, -10000) marks that no drag has started. The release of a drag and
+        /// BtnReSet_Click restore it.
         /// </summary>
         private System.Windows.Point Init = new(-10000, -10000);
         private System.Windows.UIElement RectElement = new();
@@ -67,8 +67,24 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Screen
             (object sender, SizeChangedEventArgs e)
         {
             // ImgBase has no height until the first ImageSizeChange, so Window_Loaded does the
-            // first layout.
-            if (ImgBase.ActualHeight != 0) ImageSizeChange();
+            // first layout. A range already dragged is rescaled to the new ZoomRatio.
+            if (ImgBase.ActualHeight != 0)
+            {
+                double Scale = ZoomRatio;
+                ImageSizeChange();
+                Scale = ZoomRatio / Scale;
+                StartX *= Scale;
+                StartY *= Scale;
+                EndX *= Scale;
+                EndY *= Scale;
+                if (RectElement is Rectangle Rect)
+                {
+                    Canvas.SetLeft(Rect, Canvas.GetLeft(Rect) * Scale);
+                    Canvas.SetTop(Rect, Canvas.GetTop(Rect) * Scale);
+                    Rect.Width *= Scale;
+                    Rect.Height *= Scale;
+                }
+            }
             LblMessage.Content = "切取り範囲をドラッグして指定してください。切取り範囲は少し大きめがお勧めです。";
         }
 
@@ -189,6 +205,8 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Screen
             {
                 Canvas canvas = sender as Canvas;
                 isWriting = false;
+                // The next press, in the margin too, starts a new drag.
+                Init = new(-10000, -10000);
                 canvas.ReleaseMouseCapture();
                 BtnSet.IsEnabled = true;
 

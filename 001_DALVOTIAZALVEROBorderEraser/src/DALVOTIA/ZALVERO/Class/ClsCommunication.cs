@@ -151,9 +151,9 @@ namespace DALVOTIA.ZALVERO.Class
                         }
                         catch
                         {
-                            // continue jumps straight to the while test with Flag unchanged, so
-                            // another attempt follows only if an earlier attempt already set Flag
-                            // to false.
+                            // A reply that cannot be used counts as a failed attempt, so another
+                            // attempt follows.
+                            Flag = false;
                             continue;
                         }
 
@@ -161,17 +161,17 @@ namespace DALVOTIA.ZALVERO.Class
                     else
                     {
                         Flag = false;
-                        // Thread.Sleep blocks the thread running this continuation for 60 s after
-                        // each failed attempt. With RetryCount 5 there are at most 6 attempts,
-                        // about 6 minutes of waiting.
-                        Thread.Sleep(60000);
+                        // Waits 60 s after each failed attempt without blocking the calling thread.
+                        // With RetryCount 5 there are at most 6 attempts, about 6 minutes of
+                        // waiting.
+                        await Task.Delay(60000);
                     }
 
                 }
                 catch
                 {
                     Flag = false;
-                    Thread.Sleep(60000);
+                    await Task.Delay(60000);
                 }
             }
             while (Count <= RetryCount && !Flag);
@@ -245,10 +245,10 @@ namespace DALVOTIA.ZALVERO.Class
                             {
 
                                 // 返信データ0：GUID
+                                // 返信データ2：サーバ通知先URL（無ければ LastNo を変えずに失敗とする）
+                                URI = Params[2];
                                 // 返信データ1：サーバ通知番号
                                 LastNo = Convert.ToInt32(Params[1]);
-                                // 返信データ2：サーバ通知先URL
-                                URI = Params[2];
                                 // Setting Flag to true ends the loop with the server's number and
                                 // URL.
                                 Flag = true;
@@ -262,20 +262,21 @@ namespace DALVOTIA.ZALVERO.Class
                         }
                         catch
                         {
+                            Flag = false;
                             continue;
                         }
                     }
                     else
                     {
                         Flag = false;
-                        Thread.Sleep(60000);
+                        await Task.Delay(60000);
                     }
 
                 }
                 catch
                 {
                     Flag = false;
-                    Thread.Sleep(60000);
+                    await Task.Delay(60000);
                 }
             }
             while (Count <= RetryCount && !Flag);
