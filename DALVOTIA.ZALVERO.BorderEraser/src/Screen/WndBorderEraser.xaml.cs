@@ -29,7 +29,7 @@ public partial class WndBorderEraser : Window, IDisposable
     private readonly ClsDataStore DS = ClsDataStore.GetInstance();
 
     private readonly System.Windows.Threading.DispatcherTimer timer;
-    private System.Diagnostics.ProcessStartInfo pInfo;
+    private ProcessStartInfo pInfo;
     private Task? PreLoadTask;
 
     private static string ConfigPath;
@@ -115,7 +115,7 @@ public partial class WndBorderEraser : Window, IDisposable
         InitializeComponent();
 
         // The help path is built by appending "help\\index.html" directly to GetStartPath.
-        ZALVERO.Class.Utl.GetStartPath = ZALVERO.Class.Utl.PathFormat(Path.GetDirectoryName(Path.GetFullPath(System.Environment.GetCommandLineArgs()[0])));
+        Utl.GetStartPath = Utl.PathFormat(Path.GetDirectoryName(Path.GetFullPath(Environment.GetCommandLineArgs()[0])));
 
         timer = new System.Windows.Threading.DispatcherTimer
         {
@@ -127,8 +127,8 @@ public partial class WndBorderEraser : Window, IDisposable
         Config = new DefineConfig();
 
         ConfigPath =
-            ZALVERO.Class.Utl.PathFormat(
-                ZALVERO.Class.Utl.GetUserDirectory() +
+            Utl.PathFormat(
+                Utl.GetUserDirectory() +
                 MyName);
 
         if (Directory.Exists(ConfigPath) == false)
@@ -152,22 +152,16 @@ public partial class WndBorderEraser : Window, IDisposable
     private void Window_Loaded(object sender, RoutedEventArgs e)
     {
         string SystemFileName;
-        bool flag = true;
 
         AllObjectsEnableDisable(false);
 
         SystemFileName = ConfigPath + "Config.Sys";
         if (File.Exists(SystemFileName) == false)
         {
-            flag = false;
-        }
-
-        if (flag == false)
-        {
             // The window is shown and pending messages pumped so it is on screen behind the
             // first-run message box.
             Show();
-            ZALVERO.Class.Utl.DoEvents();
+            Utl.DoEvents();
             MessageBox.Show(
                 this,
                 "本プログラムをご利用いただきありがとうございます。" +
@@ -417,7 +411,7 @@ public partial class WndBorderEraser : Window, IDisposable
             Message(
                 "現在、ドラッグアンドドロップは受付できません。", true
             );
-            ZALVERO.Class.Utl.Beep();
+            Utl.Beep();
             return;
         }
         e.Effects = DragDropEffects.Copy;
@@ -451,15 +445,12 @@ public partial class WndBorderEraser : Window, IDisposable
         {
             if (Directory.Exists(fn) == true)
             {
-                string[] files =
+                Files.AddRange(
                     Directory.GetFiles(
                         fn,
                         "*",
                         SearchOption.TopDirectoryOnly
-                    );
-                {
-                    Files.AddRange(files);
-                }
+                    ));
             }
             else
             {
@@ -483,12 +474,12 @@ public partial class WndBorderEraser : Window, IDisposable
     {
         if (InputEnableFlag == false)
         {
-            ZALVERO.Class.Utl.KeyReturnFlag = false;
+            Utl.KeyReturnFlag = false;
             return;
         }
-        ZALVERO.Class.Utl.KeyReturnFlag = true;
+        Utl.KeyReturnFlag = true;
 
-        string Key = ZALVERO.Class.Utl.KeyHander(sender, e);
+        string Key = Utl.KeyHander(sender, e);
         // An empty name means the key has no mapping.
         if (Key == "")
         {
@@ -759,7 +750,7 @@ public partial class WndBorderEraser : Window, IDisposable
         if (GetSetImg.Save(CBE.CutImage, 85, false, Dir, FileTitle, FileExt) == false)
         {
             Message("ファイルの保存に失敗しました。");
-            ZALVERO.Class.Utl.Beep();
+            Utl.Beep();
             return;
         }
         else
@@ -796,7 +787,7 @@ public partial class WndBorderEraser : Window, IDisposable
         // On failure Save As returns and stays on the current image.
         if (GetSetImg.Save(CBE.CutImage, 85, true, Dir, FileTitle, FileExt) == false)
         {
-            ZALVERO.Class.Utl.Beep();
+            Utl.Beep();
             return;
         }
 
@@ -1119,10 +1110,10 @@ public partial class WndBorderEraser : Window, IDisposable
 
     private void MenuHelp_Click(object sender, RoutedEventArgs e)
     {
-        pInfo = new System.Diagnostics.ProcessStartInfo()
+        pInfo = new ProcessStartInfo()
         {
             UseShellExecute = true,
-            FileName = ZALVERO.Class.Utl.GetStartPath + "help\\index.html"
+            FileName = Utl.GetStartPath + "help\\index.html"
         };
         Process.Start(pInfo);
     }
@@ -1182,7 +1173,7 @@ public partial class WndBorderEraser : Window, IDisposable
         if (Uri.TryCreate(NotReadURL, UriKind.Absolute, out Uri? NotifyUri) == false ||
             (NotifyUri.Scheme != Uri.UriSchemeHttp && NotifyUri.Scheme != Uri.UriSchemeHttps))
         {
-            ZALVERO.Class.Utl.Beep();
+            Utl.Beep();
             return;
         }
 
@@ -1279,7 +1270,7 @@ public partial class WndBorderEraser : Window, IDisposable
             if (flag == false)
             {
                 Message("画像ファイルを指定してください。", true);
-                ZALVERO.Class.Utl.Beep();
+                Utl.Beep();
             }
             else
             {
@@ -1413,7 +1404,7 @@ public partial class WndBorderEraser : Window, IDisposable
         DS.PreLoadQueue = new(5);
 
         GetNewFileFlag = true;
-        ZALVERO.Class.Utl.Beep();
+        Utl.Beep();
     }
 
     public void DisplayPercent()
