@@ -366,13 +366,15 @@ public partial class WndBorderEraser : Window, IDisposable
     /// All four thumbnails are 100 x 100, so ImgLetfTop's size is used for every corner and the
     /// horizontal length comes from ActualHeight. With the thumbnail at (-110, 20) relative to the
     /// canvas, the left vertical line is x = -95, y 18 to 124.
+    /// FarSideFlag puts the line near the thumbnail's right edge (vertical) or bottom edge
+    /// (horizontal) instead of its left or top edge.
     /// </summary>
-    private void CalcLinePoint(bool VerticalFlag, bool Parm2, Point PTm, Point PTc,
+    private void CalcLinePoint(bool VerticalFlag, bool FarSideFlag, Point PTm, Point PTc,
             out int XS, out int XE, out int YS, out int YE)
     {
         if (VerticalFlag)
         {
-            if (Parm2 == false)
+            if (FarSideFlag == false)
             {
                 XS = (int)(PTc.X - PTm.X + 15);
                 XE = XS;
@@ -391,7 +393,7 @@ public partial class WndBorderEraser : Window, IDisposable
             XS = (int)(PTc.X - PTm.X - 2);
             // The horizontal line starts 2 before the thumbnail and ends 4 past its far side.
             XE = (int)(XS + ImgLetfTop.ActualHeight + 4);
-            if (Parm2 == false)
+            if (FarSideFlag == false)
             {
                 YS = (int)(PTc.Y - PTm.Y + 15 + 2);
                 YE = YS;
