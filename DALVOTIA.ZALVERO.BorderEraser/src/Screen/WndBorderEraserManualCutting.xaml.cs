@@ -12,7 +12,7 @@ using System.Windows.Shell;
 namespace DALVOTIA.ZALVERO.BorderEraser.Screen
 {
     /// <summary>
-    /// WndBorderEaserManualCutting.xaml の相互作用ロジック
+    /// WndBorderEraserManualCutting.xaml の相互作用ロジック
     /// </summary>
     public partial class WndBorderEraserManualCutting : Window, IDisposable
     {
@@ -36,7 +36,7 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Screen
 
         /// <summary>カラーコード（標準色）列挙値</summary>
         private enum COLORS { Red = 0, Gold, Blue, Green, White }
-        private int Color { get; set; }
+        private COLORS Color { get; set; }
 
         /// <summary>画像描画の始点・終点座標数値</summary>
         private double StartX, StartY;
@@ -245,11 +245,6 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Screen
             // Only the latest outline is kept. The previous one is removed before its replacement
             // is added.
             CanBase.Children.Remove(RectElement);
-            double Width = Math.Abs(Init.X - point.X);
-            double Height = Math.Abs(Init.Y - point.Y);
-            if (Height < 0)
-                Height = 0;
-
             Rectangle rectangle = new Rectangle
             {
                 StrokeThickness = 2,
@@ -258,8 +253,8 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Screen
                 Height = Math.Abs(Init.Y - point.Y)
             };
 
-            // Color indexes COLORS in the order BtnColor_Click assigns it, 0 Red through 4 White.
-            switch ((COLORS)Color)
+            // Red until BtnColor_Click chooses another color.
+            switch (Color)
             {
                 case COLORS.Red:
                     rectangle.Stroke = new SolidColorBrush(System.Windows.Media.Colors.Red);
@@ -420,19 +415,19 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Screen
             switch (BtnName)
             {
                 case "BtnRed":
-                    Color = 0;
+                    Color = COLORS.Red;
                     break;
                 case "BtnGold":
-                    Color = 1;
+                    Color = COLORS.Gold;
                     break;
                 case "BtnBlue":
-                    Color = 2;
+                    Color = COLORS.Blue;
                     break;
                 case "BtnGreen":
-                    Color = 3;
+                    Color = COLORS.Green;
                     break;
                 case "BtnWhite":
-                    Color = 4;
+                    Color = COLORS.White;
                     break;
             }
         }
@@ -444,10 +439,9 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Screen
         /// <summary>ロード時画像サイズ</summary>
         private void ImageSizeChange()
         {
-            WindowChrome? wc = new();
             // CaptionHeight is read from a new WindowChrome, so it is the default value, not a
             // setting of this window.
-            var CL = wc.CaptionHeight;
+            var CL = new WindowChrome().CaptionHeight;
             Utl.DoEvents();
             double W = this.ActualWidth - 40;
             double H = (this.ActualHeight - CL) - StsBar.ActualHeight - 40;
@@ -472,8 +466,7 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Screen
         /// <summary>画像描画サイズ設定</summary>
         private void ImageLocation()
         {
-            WindowChrome? wc = new();
-            var CL = wc.CaptionHeight;
+            var CL = new WindowChrome().CaptionHeight;
             double W = this.ActualWidth - 40;
             double H = (this.ActualHeight - CL) - StsBar.ActualHeight - 40;
             ImgBase.Width = Img.Width * ZoomRatio;
