@@ -25,13 +25,13 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Screen
         private const double BorderMargin = 10;
         private const double TitleBarHeight = 25;
         private bool disposedValue;
-        private readonly WndBorderEraser WBD;
+        private readonly WndBorderEraser WBE;
         public bool Result;
 
         public WndBorderEraserManualCutting(WndBorderEraser w)
         {
             InitializeComponent();
-            WBD = w;
+            WBE = w;
         }
 
         /// <summary>カラーコード（標準色）列挙値</summary>
