@@ -128,7 +128,7 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Class
         }
         private void InitValueSet()
         {
-            this.WBE.Slider.Value = (double)BEConfig.Fuzz;
+            this.WBE.Slider.Value = BEConfig.Fuzz;
 
         }
         #region "ImageRead"

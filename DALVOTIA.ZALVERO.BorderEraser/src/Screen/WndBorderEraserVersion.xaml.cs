@@ -19,13 +19,13 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Screen
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            string sText = Assembly.GetExecutingAssembly()!.GetName()!.Version!.ToString()!;
+            string sText = Assembly.GetExecutingAssembly().GetName().Version!.ToString();
             sText = sText.Substring(0, sText.Length - 2);
             // The date shown is the creation time of BorderEraser.dll in the start path, not a
             // value stored in the assembly.
             DateTime dt = File.GetCreationTime(Utl.GetStartPath + "BorderEraser.dll");
             sText += "      " + dt.ToString("yyyy/MM/dd");
-            TxtVersion.Text = sText.ToString();
+            TxtVersion.Text = sText;
         }
 
         private void BtnClose_Click(object sender, RoutedEventArgs e)
