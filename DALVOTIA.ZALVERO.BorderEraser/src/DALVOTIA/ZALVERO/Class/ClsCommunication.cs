@@ -32,7 +32,7 @@ namespace DALVOTIA.ZALVERO.Class
         /// </summary>
         /// <param name="SerialNo">初回問い合わせなら負の値、これまでサーバ問い合わせ済みならサーバ発行済みのシリアル番号</param>
         /// <param name="LastNotiNo">これまでサーバ問い合わせで取得したサーバ通知を行った最終通知番号</param>
-        /// <param name="DispoVol">ディスク使用率</param>
+        /// <param name="DispoVol">処理件数</param>
         /// <returns>これまでサーバ問い合わせ済みなら入力シリアル番号/初回問い合わせならサーバ発行シリアル番号<br />引数のLastNotiNoとサーバからの最終通知とが異なれば、通知があったと考える<br />サーバ通知が無い場合は空白文字</returns>
         public async Task<(int, int, string)> CommunicationStart(int SerialNo, int LastNotiNo, int DispoVol)
         {
@@ -187,7 +187,7 @@ namespace DALVOTIA.ZALVERO.Class
         /// </summary>
         /// <param name="SerialNo">サーバから発行したシリアル番号</param>
         /// <param name="LastNo">最終通知番号</param>
-        /// <param name="DispoVol">ディスク使用率</param>
+        /// <param name="DispoVol">処理件数</param>
         /// <returns>サーバからの通知があれば最新の通知番号と通知先URL<br />サーバからの通知がなければ引数のLastNoをそのまま返し、通知先URLは空白文字</returns>
         private async Task<(int, string)> GetNotifyInfo(int SerialNo, int LastNo, int DispoVol)
         {
