@@ -151,7 +151,7 @@ namespace DALVOTIA.ZALVERO.BorderEraser
         {
             // The pattern is unanchored, so text passes if it contains any digit. Typed input
             // arrives one character at a time, and the IME is disabled in the XAML.
-            e.Handled = !_Regex().IsMatch(e.Text);
+            e.Handled = !DigitRegex().IsMatch(e.Text);
             // ↑ 類似したメソッド　TextBox.PreviewTextInput
         }
 
@@ -167,7 +167,7 @@ namespace DALVOTIA.ZALVERO.BorderEraser
 
         private void TxtSide2_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            e.Handled = !_Regex().IsMatch(e.Text);
+            e.Handled = !DigitRegex().IsMatch(e.Text);
             // ↑ 類似したメソッド　TextBox.PreviewTextInput
         }
 
@@ -329,7 +329,7 @@ namespace DALVOTIA.ZALVERO.BorderEraser
 
 
         [System.Text.RegularExpressions.GeneratedRegex("[0-9]")]
-        private static partial System.Text.RegularExpressions.Regex _Regex();
+        private static partial System.Text.RegularExpressions.Regex DigitRegex();
 
 
         /// <summary>
