@@ -61,7 +61,7 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Class
                     if (LoadTask is not null)
                     {
                         DS.PreLoadQueue.TryAdd(LoadTask.Result, -1, CToken);
-                        LoadTask?.Dispose();
+                        LoadTask.Dispose();
                     }
                 }
                 catch (OperationCanceledException)
@@ -90,7 +90,7 @@ namespace DALVOTIA.ZALVERO.BorderEraser.Class
                 WBE.GetNewFileFlag = false;
                 ClsDataStore.PreLoadRecord Result = new ClsDataStore.PreLoadRecord();
 
-                if (!System.IO.File.Exists(FullPath)) return null;
+                if (!File.Exists(FullPath)) return null;
                 if (Validation.IsReadableImageFile(FullPath))
                 {
                     Result.OrgImage = new MagickImage(FullPath);
